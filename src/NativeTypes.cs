@@ -1,6 +1,7 @@
 // Native types the module works on. Most are opaque: code only passes pointers to them. A layout
 // with a size is given only where code allocates, declares or indexes the type.
 using System.Runtime.InteropServices;
+using static System.Runtime.InteropServices.LayoutKind;
 
 namespace NativeInterop;
 
@@ -10,35 +11,35 @@ internal enum EFavoriteOperation { Add, Rename }
 
 // Vectors {first, last, end}: of CBrowseId, ReturnValue, PropertyData, pointers, column
 // pointers and CFavoritesData.Modifier.
-[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct Block24_03 { }
-[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct Block24_06 { }
-[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct Block24_07 { }
-[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct Block24_08 { }
-[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct Block24_09 { }
-[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct Block24_10 { }
+[StructLayout(Sequential, Size = 24)] internal struct Block24_03 { }
+[StructLayout(Sequential, Size = 24)] internal struct Block24_06 { }
+[StructLayout(Sequential, Size = 24)] internal struct Block24_07 { }
+[StructLayout(Sequential, Size = 24)] internal struct Block24_08 { }
+[StructLayout(Sequential, Size = 24)] internal struct Block24_09 { }
+[StructLayout(Sequential, Size = 24)] internal struct Block24_10 { }
 // The first 8 bytes are an am with the id.
-[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct CBrowseId { }
+[StructLayout(Sequential, Size = 24)] internal struct CBrowseId { }
 // {id, property, value}, three am.
-[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct ReturnValue { }
+[StructLayout(Sequential, Size = 24)] internal struct ReturnValue { }
 // {name, value}, two am.
-[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct PropertyData { }
+[StructLayout(Sequential, Size = 16)] internal struct PropertyData { }
 // Two PropertyData vectors: criteria, then returns.
-[StructLayout(LayoutKind.Sequential, Size = 48)] internal struct CSearchQueryData { }
+[StructLayout(Sequential, Size = 48)] internal struct CSearchQueryData { }
 // {name am, CSearchQueryData}.
-[StructLayout(LayoutKind.Sequential, Size = 56)] internal struct CUserSearchData { }
+[StructLayout(Sequential, Size = 56)] internal struct CUserSearchData { }
 // {library am, family am}.
-[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct DerivedFamilyLinkNames { }
+[StructLayout(Sequential, Size = 16)] internal struct DerivedFamilyLinkNames { }
 
-[StructLayout(LayoutKind.Sequential, Size = 224)]
+[StructLayout(Sequential, Size = 224)]
 internal struct CFavoritesData
 {
-    [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct Modifier { }
+    [StructLayout(Sequential, Size = 64)] internal struct Modifier { }
 }
 
 internal struct CTableEvaluator
 {
     // {number double, text am}.
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct EvaluateResult { }
+    [StructLayout(Sequential, Size = 16)] internal struct EvaluateResult { }
 }
 
 internal struct CBrowseIdBaseImpl { }

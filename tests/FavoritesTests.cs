@@ -4,36 +4,32 @@ public unsafe class FavoritesTests
 
     private CContext* Ctx => Context(Favorites, folder);
 
-    private int Apply(EFavoriteOperation operation, string text, out bool refresh, params string[] ids)
+    // ApplyFavoriteOperation's answer and refresh flag.
+    private (int, bool) Apply(EFavoriteOperation operation, string text, params string[] ids)
     {
         Block24_03 list = Ids(ids);
         am items = default;
         SetText(&items, text);
-        bool changed = false;
-        int hr = ApplyFavoriteOperation(Ctx, &list, &items, operation, &changed);
-        refresh = changed;
-        return hr;
+        bool refresh = false;
+        return (ApplyFavoriteOperation(Ctx, &list, &items, operation, &refresh), refresh);
     }
 
     [Fact]
     public void FavoritesAreAddedRenamedBrowsedAndRemovedAcrossContexts()
     {
         Block24_03 res = default;
-        Assert.Equal(0, Apply(EFavoriteOperation.Add, "", out bool refresh, "Doors"));
-        Assert.True(refresh);
+        Assert.Equal((0, true), Apply(EFavoriteOperation.Add, "", "Doors"));
         GetRootItems(Ctx, &res);
         string doors = List(res)[0];
         CBrowseId folderId = Id(doors), link = default;
-        Apply(EFavoriteOperation.Add, doors, out _, "SingleDoor", "InteriorDoors");
+        Apply(EFavoriteOperation.Add, doors, "SingleDoor", "InteriorDoors");
         GetFolderChildren(Ctx, &folderId, &res);
         Assert.Equal(2, List(res).Count);
         GetFolderContents(Ctx, &folderId, &res);
         CBrowseId family = Id(Assert.Single(List(res)));
         Assert.Equal(["Single door", "900"], Values(&GetItemsProperties, Ctx, [Str(&family)], "Name", "Width"));
-        Assert.Equal(0, Apply(EFavoriteOperation.Rename, "Mine", out refresh, doors));
-        Assert.True(refresh);
-        Apply(EFavoriteOperation.Rename, "Mine", out refresh, doors);
-        Assert.False(refresh);
+        Assert.Equal((0, true), Apply(EFavoriteOperation.Rename, "Mine", doors));
+        Assert.Equal((0, false), Apply(EFavoriteOperation.Rename, "Mine", doors));
         Assert.Equal(["Mine", "Width;Height"], Values(&GetFoldersProperties, Ctx, [doors], "Name", "Parameters"));
         Assert.Equal(0, GetFolderLinkedBrowseId(Ctx, &folderId, &link));
         Assert.Equal("Doors", Str(&link));
@@ -49,11 +45,10 @@ public unsafe class FavoritesTests
     public void ErrorPaths()
     {
         Block24_03 unknown = Ids("Nothing"), res = default;
-        Assert.Equal(E_FAIL, Apply(EFavoriteOperation.Rename, "Mine", out _, "Nothing"));
-        Assert.Equal(E_FAIL, Apply(EFavoriteOperation.Add, "Nothing", out _, "Doors"));
-        Assert.Equal(E_FAIL, Apply(EFavoriteOperation.Add, "", out _, "Nothing"));
-        Assert.Equal(0, Apply(EFavoriteOperation.Add, "", out bool refresh));
-        Assert.False(refresh);
+        Assert.Equal(E_FAIL, Apply(EFavoriteOperation.Rename, "Mine", "Nothing").Item1);
+        Assert.Equal(E_FAIL, Apply(EFavoriteOperation.Add, "Nothing", "Doors").Item1);
+        Assert.Equal(E_FAIL, Apply(EFavoriteOperation.Add, "", "Nothing").Item1);
+        Assert.Equal((0, false), Apply(EFavoriteOperation.Add, ""));
         Assert.Equal(E_FAIL, RemoveFavorites(Ctx, &unknown));
         Assert.Equal(E_INVALIDARG, GetItemParents(Ctx, (CBrowseId*)*(long*)&unknown, &res));
     }

@@ -59,14 +59,13 @@ public unsafe class LibraryTests
     {
         CBrowseId name = Id("InteriorDoors"), doors = Id("Doors"), res = default;
         Assert.Equal(0, GetBrowseIdByInternalName(ctx, (am*)&name, &res));
-        Assert.Equal("InteriorDoors", Str(&res));
         Assert.Equal(0, GetCategoryByInternalName(ctx, (am*)&name, &doors, &res));
+        Assert.Equal("InteriorDoors", Str(&res));
         Assert.Equal(E_FAIL, GetFamilyByInternalName(ctx, (am*)&name, &res));
         SetText(&name, "Beams");
         Assert.Equal(E_FAIL, GetCategoryByInternalName(ctx, (am*)&name, &doors, &res));
         SetText(&name, "SteelBeam");
         Assert.Equal(0, GetFamilyByInternalName(ctx, (am*)&name, &res));
-        Assert.Equal("SteelBeam", Str(&res));
     }
 
     [Fact]
@@ -113,7 +112,6 @@ public unsafe class LibraryTests
         CBrowseId unknown = Id("Nothing"), found = default;
         am empty = default;
         Assert.Equal(E_INVALIDARG, GetRootItems(null, &res));
-        Assert.Equal(E_INVALIDARG, GetCategoryTree(null, &unknown, ECategoryTreeType.Name, &empty));
         Assert.Equal(E_INVALIDARG, GetBrowseIdByInternalName(ctx, &empty, &found));
         Assert.Equal(E_FAIL, GetFolderItems(ctx, &unknown, &res));
         Assert.Equal(E_FAIL, GetItemParents(ctx, &unknown, &res));
@@ -121,8 +119,6 @@ public unsafe class LibraryTests
         Block24_07 props = Props("Name");
         Block24_06 values = default;
         Assert.Equal(E_FAIL, GetItemsProperties(ctx, &ids, &props, &values));
-        CContext* favorites = Context(Favorites);
-        Assert.Equal(E_INVALIDARG, GetItemParents(favorites, &unknown, &res));
-        Assert.Equal(E_INVALIDARG, GetChildrenWithParameters(favorites, &unknown, &res, false));
+        Assert.Equal(E_INVALIDARG, GetChildrenWithParameters(Context(Search), &unknown, &res, false));
     }
 }

@@ -4,21 +4,16 @@ public unsafe class SearchTests
 
     private CContext* Ctx => Context(Search, folder);
 
-    private static CUserSearchData Saved(string name, params string[] criteria)
+    // SaveSearch's answer and the last root item of the context.
+    private static (int, string) Save(CContext* ctx, string name, params string[] criteria)
     {
         CUserSearchData search = default;
         SetText(&search, name);
         *(CSearchQueryData*)((long*)&search + 1) = Query(criteria);
-        return search;
-    }
-
-    private string Save(string name, params string[] criteria)
-    {
-        CUserSearchData search = Saved(name, criteria);
-        Assert.Equal(0, SaveSearch(Ctx, &search));
+        int hr = SaveSearch(ctx, &search);
         Block24_03 ids = default;
-        GetRootItems(Ctx, &ids);
-        return List(ids)[^1];
+        GetRootItems(ctx, &ids);
+        return (hr, List(ids).LastOrDefault());
     }
 
     [Fact]
@@ -33,9 +28,9 @@ public unsafe class SearchTests
     [Fact]
     public void SavedSearchesAreRenamedAndDeletedAcrossContexts()
     {
-        string id = Save("Doors", "Library=Architecture");
-        CUserSearchData again = Saved("Doors", "Kind=Family");
-        Assert.Equal(E_FAIL, SaveSearch(Ctx, &again));
+        (int hr, string id) = Save(Ctx, "Doors", "Library=Architecture");
+        Assert.Equal(0, hr);
+        Assert.Equal(E_FAIL, Save(Ctx, "Doors", "Kind=Family").Item1);
         Block24_03 res = default;
         fixed (char* p = id, name = "Mine")
         {
@@ -54,7 +49,7 @@ public unsafe class SearchTests
     [Fact]
     public void BrowsesWhatASavedSearchFinds()
     {
-        CBrowseId search = Id(Save("Architecture", "Library=Architecture"));
+        CBrowseId search = Id(Save(Ctx, "Architecture", "Library=Architecture").Item2);
         CBrowseId beam = Id("SteelBeam"), door = Id("SingleDoor"), found = default;
         Block24_03 res = default;
         GetFolderContents(Ctx, &search, &res);
@@ -75,13 +70,12 @@ public unsafe class SearchTests
     {
         CContext* library = Context(Library);
         CSearchQueryData empty = Query([]);
-        CUserSearchData search = Saved("Any", "Kind=Family");
         CBrowseId unknown = Id("Nothing");
         Block24_03 res = default;
         Assert.Equal(E_INVALIDARG, SearchItems(Ctx, &empty, &res));
         Assert.Equal(E_FAIL, GetFolderItems(Ctx, &unknown, &res));
         Assert.Equal(E_INVALIDARG, SearchItems(library, &empty, &res));
-        Assert.Equal(E_INVALIDARG, SaveSearch(library, &search));
+        Assert.Equal(E_INVALIDARG, Save(library, "Any", "Kind=Family").Item1);
         Assert.Equal(E_INVALIDARG, DeleteSearch(library, null));
         Assert.Equal(E_INVALIDARG, RenameSearch(library, null, null));
     }
