@@ -33,9 +33,11 @@ public unsafe class FavoritesTests
         Assert.Equal(["Mine", "Width;Height"], Values(&GetFoldersProperties, Ctx, [doors], "Name", "Parameters"));
         Assert.Equal(0, GetFolderLinkedBrowseId(Ctx, &folderId, &link));
         Assert.Equal("Doors", Str(&link));
+        am name = default;
+        GetBrowseIdName(Ctx, &folderId, &name);
+        Assert.Equal("Mine", Str(&name));
         Block24_03 removed = Ids(doors);
         Assert.Equal(0, RemoveFavorites(Ctx, &removed));
-        am name = default;
         Assert.Equal(E_FAIL, GetBrowseIdName(Ctx, &family, &name));
         GetRootItems(Ctx, &res);
         Assert.Empty(List(res));
