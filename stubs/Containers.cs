@@ -8,7 +8,7 @@ using NativeInterop;
 
 internal partial class Module1
 {
-    // The append helper: a zeroed element at the end, growing the buffer when it is full.
+    // Appends a zeroed element, growing the buffer when it is full.
     internal static unsafe void* VecAdd(void* self, ulong size)
     {
         long* v = (long*)self;

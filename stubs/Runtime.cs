@@ -53,7 +53,7 @@ internal partial class Module1
         *(long*)self = 0;
     }
 
-    // The added setter: frees the old text and copies the new one (null or "" leaves it empty).
+    // Frees the old text and copies the new one (null or "" leaves it empty).
     internal static unsafe void SetText(void* self, string text)
     {
         hfa((am*)self);
