@@ -108,7 +108,7 @@ internal partial class Module1
     {
         // Elements are 8-byte pointers, so a count of 5 releases 40 bytes. The count must equal
         // the allocated capacity, not the number of columns in use.
-        dln((void*)_Ptr, _Count * 8);
+        dln(_Ptr, _Count * 8);
     }
 
     internal static unsafe void DestroyColumnRange(CEncapFamilyColumn** _First, CEncapFamilyColumn** _Last, pe* _Al)
@@ -135,16 +135,7 @@ internal partial class Module1
     {
         // True only when hfv reports 1 and the character at index 0 equals ch2, so a longer string
         // that begins with ch2 gives false.
-        int actual;
-        if (hfv((ed*)str1) == 1 && hfq((ed*)str1, 0) == ch2)
-        {
-            actual = 1;
-        }
-        else
-        {
-            actual = 0;
-        }
-        return (byte)actual != 0;
+        return hfv((ed*)str1) == 1 && hfq((ed*)str1, 0) == ch2;
     }
 
     internal static unsafe void FreeBuffer(js* self)
@@ -254,7 +245,7 @@ internal partial class Module1
         // The block holds only the 8-byte GCHandle value, so its lifetime is tied to the handle:
         // the ContentQuery stays reachable until FreeContentQueryHandle runs, even if no managed
         // reference remains.
-        ContentQueryHandle* handle = (ContentQueryHandle*)@new(8uL);
+        ContentQueryHandle* handle = (ContentQueryHandle*)@new(8);
         ContentQueryHandle* result;
         try
         {
@@ -333,7 +324,7 @@ internal partial class Module1
     internal static unsafe void DeallocateReturnValues(ss* self, ReturnValue* _Ptr, ulong _Count)
     {
         // ReturnValue elements are 24 bytes each, so 4 values release 96 bytes.
-        dln((void*)_Ptr, _Count * 24);
+        dln(_Ptr, _Count * 24);
     }
 
     internal static unsafe void DestroyReturnValueRange(Block24_06* self, ReturnValue* first, ReturnValue* last)
@@ -440,7 +431,7 @@ internal partial class Module1
     internal static unsafe void DeallocateBrowseIds(ui* self, CBrowseId* _Ptr, ulong _Count)
     {
         // CBrowseId elements are 24 bytes each, so 10 ids release 240 bytes.
-        dln((void*)_Ptr, _Count * 24);
+        dln(_Ptr, _Count * 24);
     }
 
     internal static unsafe void CopyBrowseIdRange(ui* allocator, CBrowseId* _Ptr, CBrowseId* last)
@@ -1002,7 +993,7 @@ internal partial class Module1
         CFavoritesData* result;
         // 224 bytes are reserved for CFavoritesData and gbk runs on them in place. The finally
         // deletes the block only if gbk throws, so a constructed object is never deleted here.
-        CFavoritesData* ptr = (CFavoritesData*)@new(224uL);
+        CFavoritesData* ptr = (CFavoritesData*)@new(224);
         bool flag = false;
         try
         {
@@ -1073,16 +1064,16 @@ internal partial class Module1
     {
         // Each Modifier takes 64 bytes, so a count of 3 releases 192 bytes; the count must match
         // the one used at allocation.
-        dln((void*)_Ptr, _Count * 64);
+        dln(_Ptr, _Count * 64);
     }
 
     internal static unsafe void ReleaseModifierBuffer(xn* self)
     {
-        ulong num = (ulong)(*(long*)self);
-        if (num != 0)
+        Block24_10* buffer = *(Block24_10**)self;
+        if (buffer != null)
         {
             // A zero pointer means no buffer was attached, so there is nothing to release.
-            gdw((Block24_10*)num);
+            gdw(buffer);
         }
     }
 
