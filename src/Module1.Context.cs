@@ -32,6 +32,9 @@ internal partial class Module1
     // -2147467259 is the HRESULT E_FAIL (0x80004005): a missing id or name.
     internal const int E_FAIL = -2147467259;
 
+    // -2147024809 is the HRESULT E_INVALIDARG (0x80070057).
+    internal const int E_INVALIDARG = -2147024809;
+
     // A CContext block holds, at these offsets: 0 the BrowsingStructureType, 8 the browse structure
     // (sw*), 16 the FilterStruct*, 24 the favorites, 32 the history, 40 the saved searches, 48 the
     // language (am), 56 the SecurityHandle.

@@ -228,7 +228,7 @@ internal partial class Module1
     {
         if (pCtx == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         string[][] family = Query(pCtx, new[] { "DerivedFrom" }, "InternalName", Str(familyID), "Library", Str(libraryName), "Kind", "Family");
         string[] parent = family.Length == 0 ? null : LibraryValues(pCtx, family[0][0], new[] { "Library", "Name" });

@@ -73,7 +73,7 @@ internal partial class Module1
             ContentQuery query = GetContentQuery((ContentQueryHandle*)handle);
             if (query.constraintFields == null)
             {
-                return -2147024809;
+                return E_INVALIDARG;
             }
             return Fill(res, Run(pCtx, query).Select(row => row[0]));
         }

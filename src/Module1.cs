@@ -453,9 +453,9 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            // -2147024809 is the HRESULT E_INVALIDARG (0x80070057). Every entry point in this file
-            // returns it for a null context and for a browsing structure it doesn't handle.
-            return -2147024809;
+            // Every entry point in this file returns E_INVALIDARG for a null context and for a
+            // browsing structure it doesn't handle.
+            return E_INVALIDARG;
         }
         // Each browsing structure has its own handler, and Favorites goes through the favorites
         // data returned by fsn.
@@ -470,7 +470,7 @@ internal partial class Module1
             case BrowsingStructureType.Favorites:
                 return GetRootBrowseItems(pContext, res);
             default:
-                return -2147024809;
+                return E_INVALIDARG;
         }
     }
 
@@ -478,7 +478,7 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         switch (fsj(fyp(pContext)))
         {
@@ -492,7 +492,7 @@ internal partial class Module1
             case BrowsingStructureType.Favorites:
                 return GetFolderBrowseItems(pContext, folderId, res);
             default:
-                return -2147024809;
+                return E_INVALIDARG;
         }
     }
 
@@ -500,7 +500,7 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         // Only Library differs from GetFolderItems: it passes true to fty where GetFolderItems
         // passes false. Every other structure gets exactly the GetFolderItems result.
@@ -515,7 +515,7 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         switch (fsj(fyp(pContext)))
         {
@@ -528,7 +528,7 @@ internal partial class Module1
             case BrowsingStructureType.Favorites:
                 return GetFolderBrowseItemsAll(pContext, folderId, res);
             default:
-                return -2147024809;
+                return E_INVALIDARG;
         }
     }
 
@@ -536,7 +536,7 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         switch (fsj(fyp(pContext)))
         {
@@ -549,7 +549,7 @@ internal partial class Module1
             case BrowsingStructureType.Favorites:
                 return GetFoldersPropertiesInternal(pContext, foldersIDs, props, res);
             default:
-                return -2147024809;
+                return E_INVALIDARG;
         }
     }
 
@@ -557,7 +557,7 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         switch (fsj(fyp(pContext)))
         {
@@ -570,7 +570,7 @@ internal partial class Module1
             case BrowsingStructureType.Favorites:
                 return GetItemsPropertiesInternal(pContext, itemsIDs, props, res);
             default:
-                return -2147024809;
+                return E_INVALIDARG;
         }
     }
 
@@ -578,7 +578,7 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         // Favorites has no parent lookup here, so it returns E_INVALIDARG like any unsupported
         // structure.
@@ -591,7 +591,7 @@ internal partial class Module1
             case BrowsingStructureType.History:
                 return gii(pContext, browseId, res);
             default:
-                return -2147024809;
+                return E_INVALIDARG;
         }
     }
 
@@ -601,7 +601,7 @@ internal partial class Module1
         // share fuh.
         if (pContext == null || hfn((ed*)internalName))
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         switch (fsj(fyp(pContext)))
         {
@@ -609,7 +609,7 @@ internal partial class Module1
             case BrowsingStructureType.History:
                 return fuh(pContext, internalName, res);
             default:
-                return -2147024809;
+                return E_INVALIDARG;
         }
     }
 
@@ -617,7 +617,7 @@ internal partial class Module1
     {
         if (pContext == null || hfn((ed*)internalName))
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         switch (fsj(fyp(pContext)))
         {
@@ -626,7 +626,7 @@ internal partial class Module1
             case BrowsingStructureType.Search:
                 return gjv(pContext, internalName, res);
             default:
-                return -2147024809;
+                return E_INVALIDARG;
         }
     }
 
@@ -634,14 +634,14 @@ internal partial class Module1
     {
         if (pContext == null || hfn((ed*)internalName))
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         // Only Library is supported. Placing the default first changes nothing, because C# switch
         // sections don't depend on their order.
         switch (fsj(fyp(pContext)))
         {
             default:
-                return -2147024809;
+                return E_INVALIDARG;
             case BrowsingStructureType.Library:
                 return fuk(pContext, internalName, browseId, res);
         }
@@ -651,14 +651,14 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         switch (fsj(fyp(pContext)))
         {
             case BrowsingStructureType.Library:
                 return fug(pContext, res);
             default:
-                return -2147024809;
+                return E_INVALIDARG;
         }
     }
 
@@ -666,13 +666,13 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         // Searching is accepted only in the Search structure; a Library context gets E_INVALIDARG.
         switch (fsj(fyp(pContext)))
         {
             default:
-                return -2147024809;
+                return E_INVALIDARG;
             case BrowsingStructureType.Search:
                 return gjg(pContext, pQuery, res);
         }
@@ -682,7 +682,7 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         // fyp's result is discarded and the structure type is never checked, so fyy runs for every
         // browsing structure, unlike the other entry points.
@@ -694,13 +694,13 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         // Only the History structure can remove entries.
         switch (fsj(fyp(pContext)))
         {
             default:
-                return -2147024809;
+                return E_INVALIDARG;
             case BrowsingStructureType.History:
                 return RemoveHistoryEntry(pContext, szItemId);
         }
@@ -710,12 +710,12 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         switch (fsj(fyp(pContext)))
         {
             default:
-                return -2147024809;
+                return E_INVALIDARG;
             case BrowsingStructureType.Library:
                 return fup(pContext, brIds, props, res);
         }
@@ -725,12 +725,12 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         switch (fsj(fyp(pContext)))
         {
             default:
-                return -2147024809;
+                return E_INVALIDARG;
             case BrowsingStructureType.Search:
                 return SaveUserSearch(pContext, search);
         }
@@ -740,12 +740,12 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         switch (fsj(fyp(pContext)))
         {
             default:
-                return -2147024809;
+                return E_INVALIDARG;
             case BrowsingStructureType.Search:
                 return gjk(pContext, strSearchId);
         }
@@ -755,12 +755,12 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         switch (fsj(fyp(pContext)))
         {
             default:
-                return -2147024809;
+                return E_INVALIDARG;
             case BrowsingStructureType.Search:
                 return gjl(pContext, strSearchId, newName);
         }
@@ -770,12 +770,12 @@ internal partial class Module1
     {
         if (pCtx == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         switch (fsj(fyp(pCtx)))
         {
             default:
-                return -2147024809;
+                return E_INVALIDARG;
             case BrowsingStructureType.Library:
                 return fun(pCtx, brId, res, bAllCategoryParameters);
         }
@@ -785,12 +785,12 @@ internal partial class Module1
     {
         if (pCtx == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         switch (fsj(fyp(pCtx)))
         {
             default:
-                return -2147024809;
+                return E_INVALIDARG;
             case BrowsingStructureType.Library:
                 return fuo(pCtx, brId, res);
         }
@@ -800,14 +800,14 @@ internal partial class Module1
     {
         if (pCtx == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         // Removing favorites is allowed only in the Favorites structure, and the work is delegated
         // to RemoveFavoriteIds.
         switch (fsj(fyp(pCtx)))
         {
             default:
-                return -2147024809;
+                return E_INVALIDARG;
             case BrowsingStructureType.Favorites:
                 return RemoveFavoriteIds(pCtx, brIds);
         }
@@ -817,12 +817,12 @@ internal partial class Module1
     {
         if (pCtx == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         switch (fsj(fyp(pCtx)))
         {
             default:
-                return -2147024809;
+                return E_INVALIDARG;
             case BrowsingStructureType.Library:
                 return fuq(pCtx, familyBrId, treeType, res);
         }
@@ -903,7 +903,7 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         // res goes through fuv before gbu fills it.
         fuv(res);
@@ -914,7 +914,7 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         return gbv(fsn(fyp(pContext)), pContext, folderBrowseId, res);
     }
@@ -929,7 +929,7 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         // res goes through fqo before gbw fills it.
         fqo(res);
@@ -940,7 +940,7 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         // res goes through fqo before gbx fills it.
         fqo(res);
@@ -951,7 +951,7 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         return gcl(fsn(fyp(pContext)), pContext, folderBrowseId, res);
     }
@@ -960,7 +960,7 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         return gcc(fsn(fyp(pContext)), pContext, brIds, strItems, eFavOpt, bNeedRefresh);
     }
@@ -969,7 +969,7 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         return gdb(fsn(fyp(pContext)), pContext, brIds);
     }
@@ -978,7 +978,7 @@ internal partial class Module1
     {
         if (pCtx == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         return gdc(fsn(fyp(pCtx)), brId, res);
     }
@@ -1107,7 +1107,7 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         // After fuv on res it returns 0 (S_OK) without any lookup, so History folders report
         // success with whatever fuv leaves in res.
@@ -1119,14 +1119,14 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         // A context whose history data is null is rejected with E_INVALIDARG, the same as an
         // unsupported structure.
         CHistoryData* history = fsk(fyp(pContext));
         if (history == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         return ecv(history, szItemId);
     }
@@ -1151,14 +1151,14 @@ internal partial class Module1
     {
         if (pContext == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         // Without saved-search data the call fails with E_INVALIDARG before gpk runs. gpk is
         // always given false here.
         CSavedSearchesData* savedSearches = fsm(fyp(pContext));
         if (savedSearches == null)
         {
-            return -2147024809;
+            return E_INVALIDARG;
         }
         return gpk(savedSearches, search, false);
     }

@@ -1,7 +1,5 @@
 internal static unsafe class T
 {
-    internal const int E_INVALIDARG = -2147024809;
-
     internal static CContext* Context(BrowsingStructureType type, string folder = null, string lang = "en")
     {
         return CreateContext(type, Path.Combine(AppContext.BaseDirectory, "content.tsv"), folder ?? Folder(), lang,
