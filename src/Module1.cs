@@ -131,10 +131,8 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool StartsWithChar(am* str1, [MarshalAs(UnmanagedType.U2)] char ch2)
+    internal static unsafe bool EqualsChar(am* str1, [MarshalAs(UnmanagedType.U2)] char ch2)
     {
-        // True only when hfv reports 1 and the character at index 0 equals ch2, so a longer string
-        // that begins with ch2 gives false.
         return hfv((ed*)str1) == 1 && hfq((ed*)str1, 0) == ch2;
     }
 
@@ -434,7 +432,7 @@ internal partial class Module1
         dln(_Ptr, _Count * 24);
     }
 
-    internal static unsafe void CopyBrowseIdRange(ui* allocator, CBrowseId* _Ptr, CBrowseId* last)
+    internal static unsafe void DestroyBrowseIdRange(ui* allocator, CBrowseId* _Ptr, CBrowseId* last)
     {
         ftg(_Ptr, last);
     }
@@ -850,7 +848,7 @@ internal partial class Module1
         fyc(self);
     }
 
-    internal static unsafe void CopyBrowseIdBuffer(ui* allocator, CBrowseId* _Ptr, CBrowseId* last)
+    internal static unsafe void DestroyBrowseIdBuffer(ui* allocator, CBrowseId* _Ptr, CBrowseId* last)
     {
         ftg(_Ptr, last);
     }

@@ -25,7 +25,7 @@ public unsafe class ContainerTests
         Block24_03 ids = default;
         GetRootItems(ctx, &ids);
         CBrowseId* first = *(CBrowseId**)&ids;
-        CopyBrowseIdRange(null, first, first + 1);
+        DestroyBrowseIdRange(null, first, first + 1);
         Assert.Equal(["", "Windows", "Beams"], List(ids));
         ClearBrowseIdList(&ids);
         Assert.Equal(new long[3], new Span<long>(&ids, 3).ToArray());

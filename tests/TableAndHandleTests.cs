@@ -57,9 +57,9 @@ public unsafe class TableAndHandleTests
     {
         am text = default;
         SetText(&text, "a");
-        Assert.True(StartsWithChar(&text, 'a'));
+        Assert.True(EqualsChar(&text, 'a'));
         SetText(&text, "ab");
-        Assert.False(StartsWithChar(&text, 'a'));
+        Assert.False(EqualsChar(&text, 'a'));
         Console.SetIn(new StringReader("x"));
         Assert.Equal('x', ReadNextChar());
     }
