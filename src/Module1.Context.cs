@@ -47,7 +47,7 @@ internal partial class Module1
         am storage = default;
         SetText(&storage, folder);
         ctx[3] = (long)CreateFavoritesData(&storage);
-        hfa(&storage);
+        Empty(&storage);
         var history = new HistoryData { Path = Path.Combine(folder, "History.txt") };
         history.Load();
         ctx[4] = NewHandle(history);
@@ -74,7 +74,7 @@ internal partial class Module1
 
     internal static unsafe string Str(void* text)
     {
-        return new string(hey((ed*)text));
+        return new string(GetString((ed*)text));
     }
 
     // The strings at the start of each element of a vector of elements of the given size.

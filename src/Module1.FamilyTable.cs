@@ -44,7 +44,7 @@ internal partial class Module1
 
     internal static unsafe bool esr(CEncapFamilyColumn* column)
     {
-        return !hfn((ed*)((am*)column + 1));
+        return !IsEmpty((ed*)((am*)column + 1));
     }
 
     internal static unsafe bool esu(CEncapFamilyColumn* column)

@@ -29,7 +29,7 @@ internal partial class Module1
             constraints.Add(new QueryConstraint { name = where[i], value = where[i + 1] });
         }
         FilterStruct* filter = fsd(fyp(pCtx));
-        if (!hfn((ed*)filter))
+        if (!IsEmpty((ed*)filter))
         {
             constraints.Add(new QueryConstraint { name = "Library", value = Str(filter) });
         }

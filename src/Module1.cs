@@ -96,7 +96,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool HasColumnByName(CEncapFamilyTable* self, am* strColID)
     {
-        return esu(fdz(self, hey((ed*)strColID)));
+        return esu(fdz(self, GetString((ed*)strColID)));
     }
 
     internal static unsafe void ClearStorage(Block24_09* self)
@@ -133,7 +133,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool EqualsChar(am* str1, [MarshalAs(UnmanagedType.U2)] char ch2)
     {
-        return hfv((ed*)str1) == 1 && hfq((ed*)str1, 0) == ch2;
+        return GetLength((ed*)str1) == 1 && GetAt((ed*)str1, 0) == ch2;
     }
 
     internal static unsafe void FreeBuffer(js* self)
@@ -186,7 +186,7 @@ internal partial class Module1
 
     internal static unsafe void ClearStringHandle(rf* self)
     {
-        hfa((am*)self);
+        Empty((am*)self);
     }
 
     internal static unsafe LayoutBlock8_72* InitNodeWrapper(LayoutBlock8_72* self, NativeRecord110_48B* _Pnode, LayoutBlock16_99* _Plist)
@@ -217,7 +217,7 @@ internal partial class Module1
 
     internal static unsafe void ClearFindProp(FindProp* self)
     {
-        hfa((am*)self);
+        Empty((am*)self);
     }
 
     internal static unsafe void* CreateContentQueryHandle(CSearchQueryData* pQuery, am* strLang)
@@ -239,7 +239,7 @@ internal partial class Module1
             contentQuery.returnFields = list2.ToArray();
         }
 
-        contentQuery.lang = new string(hey((ed*)strLang));
+        contentQuery.lang = new string(GetString((ed*)strLang));
         // The block holds only the 8-byte GCHandle value, so its lifetime is tied to the handle:
         // the ContentQuery stays reachable until FreeContentQueryHandle runs, even if no managed
         // reference remains.
@@ -444,7 +444,7 @@ internal partial class Module1
 
     internal static unsafe void ClearNameString(ts* self)
     {
-        hfa((am*)self);
+        Empty((am*)self);
     }
 
     internal static unsafe int GetRootItems(CContext* pContext, Block24_03* res)
@@ -595,9 +595,9 @@ internal partial class Module1
 
     internal static unsafe int GetBrowseIdByInternalName(CContext* pContext, am* internalName, CBrowseId* res)
     {
-        // The context is checked before internalName is passed to hfn. Library and History then
+        // The context is checked before internalName is passed to IsEmpty. Library and History then
         // share fuh.
-        if (pContext == null || hfn((ed*)internalName))
+        if (pContext == null || IsEmpty((ed*)internalName))
         {
             return E_INVALIDARG;
         }
@@ -613,7 +613,7 @@ internal partial class Module1
 
     internal static unsafe int GetFamilyByInternalName(CContext* pContext, am* internalName, CBrowseId* res)
     {
-        if (pContext == null || hfn((ed*)internalName))
+        if (pContext == null || IsEmpty((ed*)internalName))
         {
             return E_INVALIDARG;
         }
@@ -630,7 +630,7 @@ internal partial class Module1
 
     internal static unsafe int GetCategoryByInternalName(CContext* pContext, am* internalName, CBrowseId* browseId, CBrowseId* res)
     {
-        if (pContext == null || hfn((ed*)internalName))
+        if (pContext == null || IsEmpty((ed*)internalName))
         {
             return E_INVALIDARG;
         }
@@ -1163,12 +1163,12 @@ internal partial class Module1
 
     internal static unsafe void ClearLibraryName(yk* self)
     {
-        hfa((am*)self);
+        Empty((am*)self);
     }
 
     internal static unsafe void ClearFamilyName(yl* self)
     {
-        hfa((am*)self);
+        Empty((am*)self);
     }
 
     internal static unsafe int GetFamilyLinkNames(CContext* pCtx, am* libraryName, am* familyID, DerivedFamilyLinkNames* dfln)

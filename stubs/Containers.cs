@@ -39,7 +39,7 @@ internal partial class Module1
         {
             for (int i = 0; i < strings; i++)
             {
-                hfa((am*)(e + i * 8));
+                Empty((am*)(e + i * 8));
             }
         }
     }

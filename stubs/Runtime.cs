@@ -27,27 +27,27 @@ internal partial class Module1
         NativeMemory.Free(p);
     }
 
-    internal static unsafe char* hey(ed* self)
+    internal static unsafe char* GetString(ed* self)
     {
         return *(char**)self;
     }
 
-    internal static unsafe int hfv(ed* self)
+    internal static unsafe int GetLength(ed* self)
     {
-        return new string(hey(self)).Length;
+        return new string(GetString(self)).Length;
     }
 
-    internal static unsafe char hfq(ed* self, int index)
+    internal static unsafe char GetAt(ed* self, int index)
     {
-        return hey(self)[index];
+        return GetString(self)[index];
     }
 
-    internal static unsafe bool hfn(ed* self)
+    internal static unsafe bool IsEmpty(ed* self)
     {
-        return hey(self) == null;
+        return GetString(self) == null;
     }
 
-    internal static unsafe void hfa(am* self)
+    internal static unsafe void Empty(am* self)
     {
         delete(*(void**)self);
         *(long*)self = 0;
@@ -56,7 +56,7 @@ internal partial class Module1
     // Frees the old text and copies the new one (null or "" leaves it empty).
     internal static unsafe void SetText(void* self, string text)
     {
-        hfa((am*)self);
+        Empty((am*)self);
         if (!string.IsNullOrEmpty(text))
         {
             char* copy = (char*)@new((ulong)(text.Length + 1) * 2);
