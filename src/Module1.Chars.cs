@@ -6,7 +6,7 @@ internal partial class Module1
     // The pending-character queue: a list {head, size} of nodes {next, prev, char}.
     private static unsafe ur* pendingChars;
 
-    internal static unsafe ur* fxt()
+    internal static unsafe ur* GetCharQueue()
     {
         if (pendingChars == null)
         {
@@ -18,13 +18,13 @@ internal partial class Module1
         return pendingChars;
     }
 
-    internal static unsafe bool fxy(ur* queue)
+    internal static unsafe bool HasChar(ur* queue)
     {
         return ((long*)queue)[1] != 0;
     }
 
     // Takes the first character off the queue.
-    internal static unsafe char fyb(us* queue)
+    internal static unsafe char TakeChar(us* queue)
     {
         long* head = *(long**)queue;
         long* node = (long*)head[0];
@@ -36,7 +36,7 @@ internal partial class Module1
         return ch;
     }
 
-    internal static char dly()
+    internal static char ReadInputChar()
     {
         return (char)Console.Read();
     }

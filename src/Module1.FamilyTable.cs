@@ -29,7 +29,7 @@ internal partial class Module1
         return table;
     }
 
-    internal static unsafe CEncapFamilyColumn* fdz(CEncapFamilyTable* self, char* colID)
+    internal static unsafe CEncapFamilyColumn* FindColumn(CEncapFamilyTable* self, char* colID)
     {
         string id = new string(colID);
         for (var column = *(CEncapFamilyColumn***)self; column < ((CEncapFamilyColumn***)self)[1]; column++)
@@ -42,31 +42,31 @@ internal partial class Module1
         return null;
     }
 
-    internal static unsafe bool esr(CEncapFamilyColumn* column)
+    internal static unsafe bool HasValue(CEncapFamilyColumn* column)
     {
         return !IsEmpty((ed*)((am*)column + 1));
     }
 
-    internal static unsafe bool esu(CEncapFamilyColumn* column)
+    internal static unsafe bool FoundWithValue(CEncapFamilyColumn* column)
     {
-        return column != null && esr(column);
+        return column != null && HasValue(column);
     }
 
-    internal static unsafe ColumnDataType etd(CEncapFamilyColumn* column)
+    internal static unsafe ColumnDataType GetDataType(CEncapFamilyColumn* column)
     {
         return *(ColumnDataType*)((byte*)column + 16);
     }
 
-    internal static unsafe void ete(CEncapFamilyColumn* column, ColumnDataType dataType)
+    internal static unsafe void SetDataType(CEncapFamilyColumn* column, ColumnDataType dataType)
     {
         *(ColumnDataType*)((byte*)column + 16) = dataType;
     }
 
     // Parses the column's text as its data type into {number, text}; false when it does not parse.
-    internal static unsafe bool esj(CEncapFamilyColumn* column, CTableEvaluator.EvaluateResult* result)
+    internal static unsafe bool Evaluate(CEncapFamilyColumn* column, CTableEvaluator.EvaluateResult* result)
     {
         string text = Str((am*)column + 1);
-        if (etd(column) == ColumnDataType.String)
+        if (GetDataType(column) == ColumnDataType.String)
         {
             SetText((am*)result + 1, text);
             return true;

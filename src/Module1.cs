@@ -67,36 +67,36 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool HasColumn(CEncapFamilyTable* self, char* colID)
     {
-        CEncapFamilyColumn* column = fdz(self, colID);
+        CEncapFamilyColumn* column = FindColumn(self, colID);
         bool result = false;
-        // A failed lookup yields false without calling esr.
+        // A failed lookup yields false without calling HasValue.
         if (column != null)
         {
-            result = esr(column);
+            result = HasValue(column);
         }
         return result;
     }
 
     internal static unsafe JALRANIX_CMAPI.DataTypes.ColumnDataType GetColumnDataType(CEncapFamilyTable* self, char* colID)
     {
-        return etd(fdz(self, colID));
+        return GetDataType(FindColumn(self, colID));
     }
 
     internal static unsafe void SetColumnDataType(CEncapFamilyTable* self, char* colID, JALRANIX_CMAPI.DataTypes.ColumnDataType dataType)
     {
-        ete(fdz(self, colID), dataType);
+        SetDataType(FindColumn(self, colID), dataType);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool TryEvaluateColumn(CEncapFamilyTable* self, char* colID, CTableEvaluator.EvaluateResult* evalResult)
     {
-        return esj(fdz(self, colID), evalResult);
+        return Evaluate(FindColumn(self, colID), evalResult);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool HasColumnByName(CEncapFamilyTable* self, am* strColID)
     {
-        return esu(fdz(self, GetString((ed*)strColID)));
+        return FoundWithValue(FindColumn(self, GetString((ed*)strColID)));
     }
 
     internal static unsafe void ClearStorage(Block24_09* self)
@@ -108,7 +108,7 @@ internal partial class Module1
     {
         // Elements are 8-byte pointers, so a count of 5 releases 40 bytes. The count must equal
         // the allocated capacity, not the number of columns in use.
-        dln(_Ptr, _Count * 8);
+        delete(_Ptr, _Count * 8);
     }
 
     internal static unsafe void DestroyColumnRange(CEncapFamilyColumn** _First, CEncapFamilyColumn** _Last, pe* _Al)
@@ -141,7 +141,7 @@ internal partial class Module1
         // fiu is given the head block's address while it is still allocated; the 24-byte head
         // itself is released only afterward.
         fiu((kn*)self, *(long*)self);
-        dln((void*)*(long*)self, 24);
+        delete((void*)*(long*)self, 24);
     }
 
     internal static unsafe void ReleaseLockHandle(lc* self)
@@ -322,7 +322,7 @@ internal partial class Module1
     internal static unsafe void DeallocateReturnValues(ss* self, ReturnValue* _Ptr, ulong _Count)
     {
         // ReturnValue elements are 24 bytes each, so 4 values release 96 bytes.
-        dln(_Ptr, _Count * 24);
+        delete(_Ptr, _Count * 24);
     }
 
     internal static unsafe void DestroyReturnValueRange(Block24_06* self, ReturnValue* first, ReturnValue* last)
@@ -429,7 +429,7 @@ internal partial class Module1
     internal static unsafe void DeallocateBrowseIds(ui* self, CBrowseId* _Ptr, ulong _Count)
     {
         // CBrowseId elements are 24 bytes each, so 10 ids release 240 bytes.
-        dln(_Ptr, _Count * 24);
+        delete(_Ptr, _Count * 24);
     }
 
     internal static unsafe void DestroyBrowseIdRange(ui* allocator, CBrowseId* _Ptr, CBrowseId* last)
@@ -834,13 +834,13 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U2)]
     internal static unsafe char ReadNextChar()
     {
-        // fxt is called once for the check and again for the read; when fxy is false, dly supplies
-        // the character instead.
-        if (fxy(fxt()))
+        // GetCharQueue is called once for the check and again for the read; when HasChar is false,
+        // ReadInputChar supplies the character instead.
+        if (HasChar(GetCharQueue()))
         {
-            return fyb((us*)fxt());
+            return TakeChar((us*)GetCharQueue());
         }
-        return dly();
+        return ReadInputChar();
     }
 
     internal static unsafe void ReleaseCharQueue(us* self)
@@ -1062,7 +1062,7 @@ internal partial class Module1
     {
         // Each Modifier takes 64 bytes, so a count of 3 releases 192 bytes; the count must match
         // the one used at allocation.
-        dln(_Ptr, _Count * 64);
+        delete(_Ptr, _Count * 64);
     }
 
     internal static unsafe void ReleaseModifierBuffer(xn* self)
@@ -1209,6 +1209,6 @@ internal partial class Module1
         // Same order as FreeBuffer: gkw runs on the head block's address first, then the 24-byte
         // head is released.
         gkw((vq*)self, *(long*)self);
-        dln((void*)*(long*)self, 24);
+        delete((void*)*(long*)self, 24);
     }
 }

@@ -22,7 +22,7 @@ internal partial class Module1
         NativeMemory.Free(p);
     }
 
-    internal static unsafe void dln(void* p, ulong size)
+    internal static unsafe void delete(void* p, ulong size)
     {
         NativeMemory.Free(p);
     }
