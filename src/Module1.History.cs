@@ -37,24 +37,24 @@ internal partial class Module1
         return count == 0 ? null : names.Select(n => n == "Name" ? day : n == "Count" ? count.ToString() : "").ToArray();
     }
 
-    internal static unsafe int gie(CContext* pCtx, Block24_03* res)
+    internal static unsafe int GetHistoryDays(CContext* pCtx, Block24_03* res)
     {
         return Fill(res, History(pCtx).Select(e => e[0]).Distinct().OrderByDescending(day => day));
     }
 
-    internal static unsafe int gig(CContext* pCtx, CBrowseId* day, Block24_03* res)
+    internal static unsafe int GetHistoryFamilies(CContext* pCtx, CBrowseId* day, Block24_03* res)
     {
         string id = Str(day);
         List<string> families = History(pCtx).Where(e => e[0] == id).Select(e => e[1]).ToList();
         return families.Count == 0 ? E_FAIL : Fill(res, families);
     }
 
-    internal static unsafe int gih(CContext* pCtx, Block24_03* ids, Block24_07* props, Block24_06* res)
+    internal static unsafe int GetHistoryDaysProperties(CContext* pCtx, Block24_03* ids, Block24_07* props, Block24_06* res)
     {
         return Values(pCtx, ids, props, res, &DayValues);
     }
 
-    internal static unsafe int gii(CContext* pCtx, CBrowseId* item, Block24_03* res)
+    internal static unsafe int GetHistoryItemDays(CContext* pCtx, CBrowseId* item, Block24_03* res)
     {
         string id = Str(item);
         List<string> days = History(pCtx).Where(e => e[1] == id).Select(e => e[0]).Distinct().ToList();
@@ -62,7 +62,7 @@ internal partial class Module1
     }
 
     // Removes the item's entries and saves.
-    internal static unsafe int ecv(CHistoryData* history, char* szItemId)
+    internal static unsafe int RemoveFromHistory(CHistoryData* history, char* szItemId)
     {
         HistoryData data = Managed<HistoryData>(history);
         string id = new string(szItemId);

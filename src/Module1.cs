@@ -464,7 +464,7 @@ internal partial class Module1
             case BrowsingStructureType.Search:
                 return giw(pContext, res);
             case BrowsingStructureType.History:
-                return gie(pContext, res);
+                return GetHistoryDays(pContext, res);
             case BrowsingStructureType.Favorites:
                 return GetRootBrowseItems(pContext, res);
             default:
@@ -522,7 +522,7 @@ internal partial class Module1
             case BrowsingStructureType.Search:
                 return giy(pContext, folderId, res);
             case BrowsingStructureType.History:
-                return gig(pContext, folderId, res);
+                return GetHistoryFamilies(pContext, folderId, res);
             case BrowsingStructureType.Favorites:
                 return GetFolderBrowseItemsAll(pContext, folderId, res);
             default:
@@ -543,7 +543,7 @@ internal partial class Module1
             case BrowsingStructureType.Search:
                 return gjb(pContext, foldersIDs, props, res);
             case BrowsingStructureType.History:
-                return gih(pContext, foldersIDs, props, res);
+                return GetHistoryDaysProperties(pContext, foldersIDs, props, res);
             case BrowsingStructureType.Favorites:
                 return GetFoldersPropertiesInternal(pContext, foldersIDs, props, res);
             default:
@@ -587,7 +587,7 @@ internal partial class Module1
             case BrowsingStructureType.Search:
                 return gje(pContext, browseId, res);
             case BrowsingStructureType.History:
-                return gii(pContext, browseId, res);
+                return GetHistoryItemDays(pContext, browseId, res);
             default:
                 return E_INVALIDARG;
         }
@@ -1126,7 +1126,7 @@ internal partial class Module1
         {
             return E_INVALIDARG;
         }
-        return ecv(history, szItemId);
+        return RemoveFromHistory(history, szItemId);
     }
 
     internal static unsafe int GetDerivedFamilyLinkNames(CContext* pCtx, am* libraryName, am* familyID, DerivedFamilyLinkNames* dfln)
